@@ -9,7 +9,7 @@ namespace ZenraTec
         {
             Dictionary<string, IGUIBlock> toolbar = new Dictionary<string, IGUIBlock>();
 
-            IGUIBlock block = new Toolbar();
+            Toolbar block = new Toolbar();
             toolbar.Add(block.id, block);
 
             return toolbar;
@@ -22,13 +22,13 @@ namespace ZenraTec
             /// throws on a duplicate key.
             /// </summary>
             public string id { get { return "Reaction Toolbar"; } }
-            public void Draw()
+            public void Draw(int toolbarHorizontalPosition, int toolbarVertialPosition)
             {
                 // Redrawn on every GUI call, so the label always shows the current processor
                 // state.
                 UnityEngine.GUI.Label(new UnityEngine.Rect(30, 30, 1030, 20), "State: " + ActionBlocksProcessor.GetProcessorState().ToString());
             }
-            public void Initialize() { }
+            public int Initialize() { return 0; }
         }
     }
 }

@@ -1,12 +1,18 @@
+using System.Collections.Generic;
 using UnityEngine;
 using ActionBlocks;
 
 namespace ZenraTec
 {
-    public class RulesetBuilderStatus
+    public class RulesetBuilderStatus : IGUIBlocks
     {
         public RulesetBuilderStatus()
         {
+        }
+
+        public Dictionary<string, IGUIBlock> LoadGUIBlocks()
+        {
+            return new Dictionary<string, IGUIBlock>() { { "Ruleset Builder Status", new RulesetBuilderStatusGUI() } };
         }
 
         private class RulesetBuilderStatusGUI : IGUIBlock

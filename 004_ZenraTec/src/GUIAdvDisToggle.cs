@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using FileAccessPlugin;
 using ActionBlocks;
@@ -8,13 +9,18 @@ namespace ZenraTec
     /// <summary>
     /// Adds a roll mode toggle (advantage, normal, disadvantage) to the ActionBlock Processor Dialog
     /// </summary>
-    public class GUIAdvDisToggle
+    public class GUIAdvDisToggle : IGUIBlocks
     {
         /// <summary>
         /// Defaults to normal because normal is the first enum member, which matches the setting
         /// written in Initialize.
         /// </summary>
         private static RollMethod state;
+
+        public Dictionary<string, IGUIBlock> LoadGUIBlocks()
+        {
+            return new Dictionary<string, IGUIBlock>() { { "Roll Mode Toggle", new GUIAdvDisToggleContent() } };
+        }
 
         /// <summary>
         /// Nested class that implements the IGUIBlock interface

@@ -1,6 +1,5 @@
 using ActionBlocks;
 using HarmonyLib;
-using HarmonyLib.Tools;
 using Bounce.TaleSpire.AssetManagement;
 using System.IO;
 using System.Linq;

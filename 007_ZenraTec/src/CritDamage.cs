@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using ActionBlocks;
-using DiceManager;
+using static DiceManager;
 using Bounce.TaleSpire.AssetManagement;
 
 namespace ZenraTec
