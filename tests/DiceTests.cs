@@ -22,6 +22,17 @@ namespace ZenraTec.Tests
         }
 
         [Fact]
+        public void ARollThatSettlesBeforeTheDelayEndsLetsTheSequenceGoOn()
+        {
+            // The dice settle a second after they are thrown
+            Run(Step("Roller.Initialize"), Step("Roller.RollDice", "Formula", "Hit:1D20", "Delay", "2"), Step("Roller.RollReactionDice", "Formula", "1D4", "Delay", "2"), Step("Range.GetRange", "Storage", "AfterRolls"));
+
+            Assert.InRange((int)Stored("RollResult.Hit.Total"), 1, 20);
+            Assert.InRange((int)Stored("RollResult..Total"), 1, 4);
+            Assert.Equal(5f, Stored("AfterRolls"));
+        }
+
+        [Fact]
         public void RollDiceWithAdvantageKeepsTheLargerHalfAndStoresBothUnderRollComplete()
         {
             Run(Step("Roller.Initialize"), Step("Roller.RollDice", "Formula", "Adv:1D20+2", "Method", "adv"));

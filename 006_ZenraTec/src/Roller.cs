@@ -218,10 +218,10 @@ namespace ZenraTec
                         LocalConnectionManager.ProcessTaleSpireUrl("talespire://dice/ActionBlock.Roller.Nor=" + formula);
                     }
                 }
-                yield return new UnityEngine.WaitForSeconds(parameters.ContainsKey("Delay") ? float.Parse(parameters["Delay"].ToString()) : 0.1f);
-                // The state is set to RollRequested only after the delay; the patch sets
-                // RollComplete when the tagged result comes back.
+                // The state is set to RollRequested before the delay, so a result that comes back
+                // during the wait keeps the RollComplete that the patch sets.
                 ActionBlocksProcessor.SetProcessorState(ProcessorState.RollRequested);
+                yield return new UnityEngine.WaitForSeconds(parameters.ContainsKey("Delay") ? float.Parse(parameters["Delay"].ToString()) : 0.1f);
             }
         }
 
@@ -253,8 +253,8 @@ namespace ZenraTec
                         LocalConnectionManager.ProcessTaleSpireUrl("talespire://dice/ActionBlock.Roller.Nor=" + formula);
                     }
                 }
-                yield return new UnityEngine.WaitForSeconds(parameters.ContainsKey("Delay") ? float.Parse(parameters["Delay"].ToString()) : 0.1f);
                 ActionBlocksProcessor.SetProcessorState(ProcessorState.RollRequested);
+                yield return new UnityEngine.WaitForSeconds(parameters.ContainsKey("Delay") ? float.Parse(parameters["Delay"].ToString()) : 0.1f);
             }
         }        
     }
