@@ -15,12 +15,12 @@ namespace ZenraTec
                 // method arguments. Nothing is stored unless both exist and "Storage" is given.
                 if (ActionBlocksProcessor.References.GetInstigator() != null && ActionBlocksProcessor.References.GetVictim() != null && parameters.ContainsKey("Storage"))
                 {
-                    Vector3 point = ActionBlocksProcessor.References.GetInstigator().CorrectPos;
-                    Vector3 point2 = ActionBlocksProcessor.References.GetVictim().CorrectPos;
-                    Vector3 point_difference = point - point2;
-                    Debug.Log("Ruleset Builder Plugin: Range: Range Is " + point_difference.magnitude);
+                    Vector3 instigatorPosition = ActionBlocksProcessor.References.GetInstigator().CorrectPos;
+                    Vector3 victimPosition = ActionBlocksProcessor.References.GetVictim().CorrectPos;
+                    Vector3 difference = instigatorPosition - victimPosition;
+                    Debug.Log("Ruleset Builder Plugin: Range: Range Is " + difference.magnitude);
                     // Stores the straight-line distance between the two CorrectPos points.
-                    ActionBlocksProcessor.Storage.Store(Convert.ToString(parameters["Storage"]), point_difference.magnitude);
+                    ActionBlocksProcessor.Storage.Store(Convert.ToString(parameters["Storage"]), difference.magnitude);
                 }
                 // The delay runs even when nothing was stored, so the step always reports success.
                 // A "Delay" value that does not parse as a float throws here, and SUCCESS is never

@@ -192,12 +192,12 @@ namespace ZenraTec
                     {                        
                         // The formula is expected in the form "<name>:<count>D<sides>...". The die
                         // count is taken from between the first ':' and the next 'D'.
-                        string sides = formula.Substring(formula.IndexOf(":") + 1);
-                        sides = sides.Substring(0, sides.IndexOf("D"));
-                        Debug.Log("Ruleset Builder Plugin: Roller: Rolling '" + sides + "' Dice");
+                        string count = formula.Substring(formula.IndexOf(":") + 1);
+                        count = count.Substring(0, count.IndexOf("D"));
+                        Debug.Log("Ruleset Builder Plugin: Roller: Rolling '" + count + "' Dice");
                         // Doubles the die count so the roll holds two sets to compare, e.g.
                         // ":1D20" becomes ":2D20". The Harmony patch later keeps one half.
-                        formula = formula.Replace(":" + sides + "D", ":" + Convert.ToString(Int32.Parse(sides) * 2) + "D");
+                        formula = formula.Replace(":" + count + "D", ":" + Convert.ToString(Int32.Parse(count) * 2) + "D");
                         Debug.Log("Ruleset Builder Plugin: Roller: Rolling '" + formula + "'");
                         // The "Adv=" tag is read back by the patch as the 3-letter mode, and it is
                         // matched without regard to case.
@@ -205,10 +205,10 @@ namespace ZenraTec
                     }
                     else if (method == "DIS")
                     {
-                        string sides = formula.Substring(formula.IndexOf(":") + 1);
-                        sides = sides.Substring(0, sides.IndexOf("D"));
-                        Debug.Log("Ruleset Builder Plugin: Roller: Rolling '" + sides + "' Dice");
-                        formula = formula.Replace(":" + sides + "D", ":" + Convert.ToString(Int32.Parse(sides) * 2) + "D");
+                        string count = formula.Substring(formula.IndexOf(":") + 1);
+                        count = count.Substring(0, count.IndexOf("D"));
+                        Debug.Log("Ruleset Builder Plugin: Roller: Rolling '" + count + "' Dice");
+                        formula = formula.Replace(":" + count + "D", ":" + Convert.ToString(Int32.Parse(count) * 2) + "D");
                         Debug.Log("Ruleset Builder Plugin: Roller: Rolling '" + formula + "'");
                         LocalConnectionManager.ProcessTaleSpireUrl("talespire://dice/ActionBlock.Roller.Dis=" + formula);
                     }
