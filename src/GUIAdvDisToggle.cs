@@ -40,11 +40,10 @@ namespace ZenraTec
                 labelStyle.hover.textColor = new Color(0.50196078f, 0.50196078f, 0.50196078f);
                 labelStyle.fontSize = 18;
                 labelStyle.fontStyle = FontStyle.Normal;
-                RollMethod rm = RollMethod.normal;
                 // Stores "NOR", the first three letters of the enum name upper-cased, so the
                 // shared setting matches the default mode before any button is clicked. Every enum
                 // name must stay at least three letters long, or Substring throws.
-                ActionBlocksProcessor.Storage.Setting("RollMode", rm.ToString().ToUpper().Substring(0,3));
+                ActionBlocksProcessor.Storage.Setting("RollMode", RollMethod.normal.ToString().ToUpper().Substring(0,3));
                 // The returned value is taken as the width this block needs in the toolbar; the
                 // three buttons end at offset 172.
                 return 175;
